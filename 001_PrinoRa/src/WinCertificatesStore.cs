@@ -18,7 +18,8 @@ namespace PrinoRa
 
 			try
 			{
-				certs = store.Certificates;
+				// A copy, since under Mono Close empties the store's own collection.
+				certs = new X509Certificate2Collection( store.Certificates );
 			}
 			finally
 			{

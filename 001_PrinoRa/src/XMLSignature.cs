@@ -213,9 +213,8 @@ namespace PrinoRa {
                                     if (itemID.Trim() == string.Empty) {
                                         ReturnCode = 8;
                                         ReturnText = string.Format("Invalid or not found attribute (id) on XML element {0}[{1}]", XMLElemName.Trim(), itemIndex);
-                                        // The loop stops at the first element without an id, so
-                                        // itemIndex stays below nodes.Count and no file is
-                                        // written.
+                                        // The loop stops at the first element without an id, and
+                                        // no file is written.
                                         break;
                                     }
 
@@ -244,7 +243,7 @@ namespace PrinoRa {
 
 
                                 // True only when every element was signed.
-                                if (itemIndex == nodes.Count) {
+                                if (itemIndex == nodes.Count && ReturnCode != 8) {
                                     //Salva o arquivo assinado
                                     processedXMLFile = XMLSourceFile.Trim() + ".signed.xml";
 

@@ -67,9 +67,9 @@ namespace PrinoRa
                     this.xmlErrors = 0;
                     using (reader = new XmlValidatingReader(new XmlTextReader(new StreamReader(xmlFileName.Trim()))))
                     {
-                        // A null resolver stops the reader from fetching external DTDs or
-                        // entities.
-                        reader.XmlResolver = null;
+                        // A resolver that knows no resource stops the reader from fetching
+                        // external DTDs or entities; under Mono a null one drops the schemas too.
+                        reader.XmlResolver = new System.Xml.Resolvers.XmlPreloadedResolver(System.Xml.Resolvers.XmlKnownDtds.None);
                         newSchemaSet = new XmlSchemaCollection();
                         // The XSD path is not trimmed here, unlike in the existence check above.
                         newSchemaSet.Add(nameSpace, xsdFileName);
