@@ -20,6 +20,7 @@ namespace PrinoRa.Example
                 Console.WriteLine("  validate xmlFileName xsdFileName nameSpace");
                 Console.WriteLine("  listcerts ListMode IncludeDisallowedCerts");
                 Console.WriteLine("  extract XMLSourceFile PreserveWhiteSpaces");
+                Console.WriteLine("  barcode NFeID imgFileName");
                 Console.WriteLine("  version");
                 return 1;
             }
@@ -51,6 +52,9 @@ namespace PrinoRa.Example
                     break;
                 case "extract":
                     result = ((IWinCertificates)new WinCertificates()).ExtractWinCertificate(a[0], a[1], ref returnCode, ref returnText);
+                    break;
+                case "barcode":
+                    result = ((IDANFEBarCode)new DANFEBarCode()).GenerateBarCode(a[0], a[1], ref returnCode, ref returnText);
                     break;
                 case "version":
                     result = ((IModuleVersion)new ModuleVersion()).Version();
