@@ -14,6 +14,7 @@ namespace PrinoRa.Example
             if (args.Length < 1)
             {
                 Console.WriteLine("usage: PrinoRa.Example.exe JOB ARGS...");
+                Console.WriteLine("  ws XMLSourceFile XMLHeaderFile CertLocation CertOrigin CertLocationPwd ProxyServer ProxyUser ProxyPwd ServiceName ServiceEndPoint PreserveWhiteSpaces");
                 Console.WriteLine("  sign XMLSourceFile CertLocation XMLElemName CertOrigin X509DataFmt CertLocationPwd PreserveWhiteSpaces");
                 Console.WriteLine("  check XMLSourceFile PreserveWhiteSpaces");
                 Console.WriteLine("  cleanup XMLSourceFile NSPrefixList PreserveWhiteSpaces RemoveDSigNS");
@@ -33,6 +34,9 @@ namespace PrinoRa.Example
             object result;
             switch (args[0].ToLower())
             {
+                case "ws":
+                    result = ((IWSSefaz)new WSSefaz()).WSInvocation(a[0], a[1], a[2], a[3], a[4], a[5], a[6], a[7], a[8], a[9], a[10], ref returnCode, ref returnText);
+                    break;
                 case "sign":
                     result = ((IXMLSignature)new XMLSignature()).AddXMLSignature(a[0], a[1], a[2], a[3], a[4], a[5], a[6], ref returnCode, ref returnText);
                     break;
