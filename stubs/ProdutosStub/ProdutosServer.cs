@@ -6,75 +6,30 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Text;
-using System.Threading;
 using System.Xml;
 
 namespace ProdutosStub
 {
-    public class ProdutosServer : IDisposable
+    public class ProdutosServer : Stubs.SoapServer
     {
         private const string SOAP11 = "http://schemas.xmlsoap.org/soap/envelope/";
         private const string TEMPURI = "http://tempuri.org/";
 
-        private readonly HttpListener listener = new HttpListener();
         private readonly XmlDocument table = new XmlDocument();
 
-        public ProdutosServer(int port)
+        public ProdutosServer(int port) : base(port, SOAP11, "text/xml; charset=utf-8")
         {
-            Url = "http://127.0.0.1:" + port + "/";
-            listener.Prefixes.Add(Url);
             table.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "produtos.xml"));
         }
 
-        public string Url { get; private set; }
-
-        public void Start()
+        protected override string Respond(string body, HttpListenerRequest request)
         {
-            listener.Start();
-            Thread thread = new Thread(Serve) { IsBackground = true };
-            thread.Start();
+            return Operation(body);
         }
 
-        public void Dispose()
+        protected override string Fault(string message)
         {
-            listener.Close();
-        }
-
-        private void Serve()
-        {
-            while (listener.IsListening)
-            {
-                HttpListenerContext context;
-                try { context = listener.GetContext(); }
-                catch (Exception) { return; }
-                try { Answer(context); }
-                catch (Exception) { }
-            }
-        }
-
-        private void Answer(HttpListenerContext context)
-        {
-            string body;
-            using (StreamReader reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
-                body = reader.ReadToEnd();
-
-            string content;
-            int status = 200;
-            try
-            {
-                content = Operation(body);
-            }
-            catch (Exception ex)
-            {
-                status = 500;
-                content = "<soap:Fault><faultcode>soap:Server</faultcode><faultstring>" + System.Security.SecurityElement.Escape(ex.Message) + "</faultstring></soap:Fault>";
-            }
-            byte[] bytes = Encoding.UTF8.GetBytes("<?xml version=\"1.0\" encoding=\"utf-8\"?><soap:Envelope xmlns:soap=\"" + SOAP11 + "\"><soap:Body>" + content + "</soap:Body></soap:Envelope>");
-            context.Response.StatusCode = status;
-            context.Response.ContentType = "text/xml; charset=utf-8";
-            context.Response.ContentLength64 = bytes.Length;
-            context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-            context.Response.Close();
+            return "<soap:Fault><faultcode>soap:Server</faultcode><faultstring>" + message + "</faultstring></soap:Fault>";
         }
 
         private static string Arg(XmlElement call, string name)

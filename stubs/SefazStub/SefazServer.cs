@@ -4,20 +4,17 @@
 // that client expects. Answers are computed from the request and from what it accepted before.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Net;
 using System.Text;
-using System.Threading;
 using System.Xml;
 
 namespace SefazStub
 {
-    public class SefazServer : IDisposable
+    public class SefazServer : Stubs.SoapServer
     {
         private const string SOAP12 = "http://www.w3.org/2003/05/soap-envelope";
         private const string NFE = "http://www.portalfiscal.inf.br/nfe";
 
-        private readonly HttpListener listener = new HttpListener();
         private readonly object state = new object();
         private long lastNumber = 0;
         // Receipt number -> the protNFe elements of that lot.
@@ -27,67 +24,19 @@ namespace SefazStub
         private readonly HashSet<string> cancelled = new HashSet<string>();
         private readonly HashSet<string> dpec = new HashSet<string>();
 
-        public SefazServer(int port)
+        public SefazServer(int port) : base(port, SOAP12, "application/soap+xml; charset=utf-8")
         {
-            Url = "http://127.0.0.1:" + port + "/";
-            listener.Prefixes.Add(Url);
         }
 
-        public string Url { get; private set; }
-
-        public void Start()
+        protected override string Respond(string body, HttpListenerRequest request)
         {
-            listener.Start();
-            Thread thread = new Thread(Serve) { IsBackground = true };
-            thread.Start();
+            return Dispatch(body, request.ContentType ?? string.Empty);
         }
 
-        public void Dispose()
+        protected override string Fault(string message)
         {
-            listener.Close();
-        }
-
-        private void Serve()
-        {
-            while (listener.IsListening)
-            {
-                HttpListenerContext context;
-                try { context = listener.GetContext(); }
-                catch (Exception) { return; }
-                try { Answer(context); }
-                catch (Exception) { }
-            }
-        }
-
-        private void Answer(HttpListenerContext context)
-        {
-            string body;
-            using (StreamReader reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
-                body = reader.ReadToEnd();
-
-            string response;
-            int status = 200;
-            try
-            {
-                response = Envelope(Dispatch(body, context.Request.ContentType ?? string.Empty));
-            }
-            catch (Exception ex)
-            {
-                status = 500;
-                response = Envelope("<soap:Fault><soap:Code><soap:Value>soap:Receiver</soap:Value></soap:Code><soap:Reason><soap:Text xml:lang=\"pt-BR\">" +
-                    System.Security.SecurityElement.Escape(ex.Message) + "</soap:Text></soap:Reason></soap:Fault>");
-            }
-            byte[] bytes = Encoding.UTF8.GetBytes(response);
-            context.Response.StatusCode = status;
-            context.Response.ContentType = "application/soap+xml; charset=utf-8";
-            context.Response.ContentLength64 = bytes.Length;
-            context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-            context.Response.Close();
-        }
-
-        private static string Envelope(string content)
-        {
-            return "<?xml version=\"1.0\" encoding=\"utf-8\"?><soap:Envelope xmlns:soap=\"" + SOAP12 + "\"><soap:Body>" + content + "</soap:Body></soap:Envelope>";
+            return "<soap:Fault><soap:Code><soap:Value>soap:Receiver</soap:Value></soap:Code><soap:Reason><soap:Text xml:lang=\"pt-BR\">" +
+                message + "</soap:Text></soap:Reason></soap:Fault>";
         }
 
         /// <summary>

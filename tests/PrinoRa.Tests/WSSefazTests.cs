@@ -58,13 +58,13 @@ namespace PrinoRa.Tests
             return "<nfeCabecMsg>" + (cUF == null ? "" : "<cUF>" + cUF + "</cUF>") + (versao == null ? "" : "<versaoDados>" + versao + "</versaoDados>") + "</nfeCabecMsg>";
         }
 
-        private string Call(string service, string source, string header, string endPointUsed = null, string cert = null)
+        private string Call(string service, string source, string header, string endPointUsed = null, string cert = null, string origin = "FILE")
         {
             string src = TestFiles.Write("request.xml", source);
             string hdr = Path.Combine(Path.GetDirectoryName(src), "header.xml");
             File.WriteAllText(hdr, header);
             IWSSefaz ws = new WSSefaz();
-            return ws.WSInvocation(src, hdr, cert ?? TestFiles.Pfx, "FILE", TestFiles.PfxPassword, "", "", "", service, endPointUsed ?? endPoint, "", ref rc, ref rt);
+            return ws.WSInvocation(src, hdr, cert ?? TestFiles.Pfx, origin, TestFiles.PfxPassword, "", "", "", service, endPointUsed ?? endPoint, "", ref rc, ref rt);
         }
 
         private XmlElement Reply(string service, string versao, string cUF, string source)
@@ -208,6 +208,9 @@ namespace PrinoRa.Tests
 
             string reply = Call("NfeStatusServico", status, Header("4.00", "35"));
             Assert.Equal(0, rc);
+            TestFiles.PutCertificateInStore();
+            Call("NfeStatusServico", status, Header("4.00", "35"), null, "<<" + TestFiles.CertName + ">>", "STORE");
+            Assert.True(rc == 0, rt);
             Assert.StartsWith("08/12/2046", File.ReadAllText(reply + ".certExpirDate"));
         }
     }
