@@ -2,25 +2,13 @@
 
 namespace PrinoRa.WSNFeRetAutorizacao4SVAN
 {
-    using System.Web.Services;
-    using System.Web.Services.Protocols;
-    using System.Xml.Serialization;
-
-    /// <remarks/>
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("WebServiceConsuming", "1.0.0.0")]
-    [System.Diagnostics.DebuggerStepThroughAttribute()]
-    [System.ComponentModel.DesignerCategoryAttribute("code")]
-    [System.Web.Services.WebServiceBindingAttribute(Name = "NFeRetAutorizacao4Soap12", Namespace = "http://www.portalfiscal.inf.br/nfe/wsdl/NFeRetAutorizacao4")]
-    public class NFeRetAutorizacao4 : System.Web.Services.Protocols.SoapHttpClientProtocol
+    /// <summary>
+    /// The same NF-e 4.00 service, operation and messages as
+    /// WSNfeRetAutorizacao4.NFeRetAutorizacao4;
+    /// only the end point, which the caller sets, differs.
+    /// </summary>
+    public class NFeRetAutorizacao4 : PrinoRa.WSNfeRetAutorizacao4.NFeRetAutorizacao4
     {
-        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.portalfiscal.inf.br/nfe/wsdl/NFeRetAutorizacao4/nfeRetAutorizacaoLote", Use = System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle = System.Web.Services.Protocols.SoapParameterStyle.Bare)]
-        [return: System.Xml.Serialization.XmlElementAttribute("nfeResultMsg", Namespace = "http://www.portalfiscal.inf.br/nfe/wsdl/NFeRetAutorizacao4")]
-        public System.Xml.XmlNode nfeRetAutorizacaoLote([System.Xml.Serialization.XmlElementAttribute(Namespace = "http://www.portalfiscal.inf.br/nfe/wsdl/NFeRetAutorizacao4")] System.Xml.XmlNode nfeDadosMsg)
-        {
-            object[] results = this.Invoke("nfeRetAutorizacaoLote", new object[] {
-                    nfeDadosMsg});
-            return ((System.Xml.XmlNode)(results[0]));
-        }
     }
 }
 #pragma warning restore 1591

@@ -2,25 +2,13 @@
 
 namespace PrinoRa.WSNFeStatusServico4SVAN
 {
-    using System.Web.Services;
-    using System.Web.Services.Protocols;
-    using System.Xml.Serialization;
-
-    /// <remarks/>
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("WebServiceConsuming", "1.0.0.0")]
-    [System.Diagnostics.DebuggerStepThroughAttribute()]
-    [System.ComponentModel.DesignerCategoryAttribute("code")]
-    [System.Web.Services.WebServiceBindingAttribute(Name = "NFeStatusServico4Soap12", Namespace = "http://www.portalfiscal.inf.br/nfe/wsdl/NFeStatusServico4")]
-    public class NFeStatusServico4 : System.Web.Services.Protocols.SoapHttpClientProtocol
+    /// <summary>
+    /// The same NF-e 4.00 service, operation and messages as
+    /// WSNfeStatusServico4.NFeStatusServico4;
+    /// only the end point, which the caller sets, differs.
+    /// </summary>
+    public class NFeStatusServico4 : PrinoRa.WSNfeStatusServico4.NFeStatusServico4
     {
-        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.portalfiscal.inf.br/nfe/wsdl/NFeStatusServico4/nfeStatusServicoNF", Use = System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle = System.Web.Services.Protocols.SoapParameterStyle.Bare)]
-        [return: System.Xml.Serialization.XmlElementAttribute("nfeResultMsg", Namespace = "http://www.portalfiscal.inf.br/nfe/wsdl/NFeStatusServico4")]
-        public System.Xml.XmlNode nfeStatusServicoNF([System.Xml.Serialization.XmlElementAttribute(Namespace = "http://www.portalfiscal.inf.br/nfe/wsdl/NFeStatusServico4")] System.Xml.XmlNode nfeDadosMsg)
-        {
-            object[] results = this.Invoke("nfeStatusServicoNF", new object[] {
-                    nfeDadosMsg});
-            return ((System.Xml.XmlNode)(results[0]));
-        }
     }
 }
 #pragma warning restore 1591

@@ -2,25 +2,13 @@
 
 namespace PrinoRa.Web_References.WSNFeRecepcaoEvento4PR
 {
-    using System.Web.Services;
-    using System.Web.Services.Protocols;
-    using System.Xml.Serialization;
-
-    /// <remarks/>
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("WebServiceConsuming", "1.0.0.0")]
-    [System.Diagnostics.DebuggerStepThroughAttribute()]
-    [System.ComponentModel.DesignerCategoryAttribute("code")]
-    [System.Web.Services.WebServiceBindingAttribute(Name = "NFeRecepcaoEvento4Soap12", Namespace = "http://www.portalfiscal.inf.br/nfe/wsdl/NFeRecepcaoEvento4")]
-    public class NFeRecepcaoEvento4 : System.Web.Services.Protocols.SoapHttpClientProtocol
+    /// <summary>
+    /// The same NF-e 4.00 service, operation and messages as
+    /// Web_References.WSNFeRecepcaoEvento4.NFeRecepcaoEvento4;
+    /// only the end point, which the caller sets, differs.
+    /// </summary>
+    public class NFeRecepcaoEvento4 : PrinoRa.Web_References.WSNFeRecepcaoEvento4.NFeRecepcaoEvento4
     {
-        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.portalfiscal.inf.br/nfe/wsdl/NFeRecepcaoEvento4/nfeRecepcaoEventoNF", Use = System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle = System.Web.Services.Protocols.SoapParameterStyle.Bare)]
-        [return: System.Xml.Serialization.XmlElementAttribute("nfeResultMsg", Namespace = "http://www.portalfiscal.inf.br/nfe/wsdl/NFeRecepcaoEvento4")]
-        public System.Xml.XmlNode nfeRecepcaoEventoNF([System.Xml.Serialization.XmlElementAttribute(Namespace = "http://www.portalfiscal.inf.br/nfe/wsdl/NFeRecepcaoEvento4")] System.Xml.XmlNode nfeDadosMsg)
-        {
-            object[] results = this.Invoke("nfeRecepcaoEventoNF", new object[] {
-                    nfeDadosMsg});
-            return ((System.Xml.XmlNode)(results[0]));
-        }
     }
 }
 #pragma warning restore 1591
