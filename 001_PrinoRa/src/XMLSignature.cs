@@ -222,8 +222,10 @@ namespace PrinoRa {
                                     // each covering only its own reference.
                                     signedXml = new SignedXml(doc);
                                     signedXml.SigningKey = priKey;
+                                    signedXml.SignedInfo.SignatureMethod = SignedXml.XmlDsigRSASHA1Url;
 
                                     reference = new Reference("#" + itemID);
+                                    reference.DigestMethod = SignedXml.XmlDsigSHA1Url;
                                     // The enveloped transform must come before canonicalization so
                                     // the signature itself is excluded from the digest.
                                     reference.AddTransform(env);

@@ -23,6 +23,9 @@ namespace PrinoRa.Tests
             Assert.Equal(0, rc);
             Assert.Equal(source + ".signed.xml", signed);
             Assert.StartsWith("08/12/2046", File.ReadAllText(signed + ".certExpirDate"));
+            string signedText = File.ReadAllText(signed);
+            Assert.Contains("SignatureMethod Algorithm=\"http://www.w3.org/2000/09/xmldsig#rsa-sha1\"", signedText);
+            Assert.Contains("DigestMethod Algorithm=\"http://www.w3.org/2000/09/xmldsig#sha1\"", signedText);
 
             IXMLSignatureCheck checker = new XMLSignatureCheck();
             int found = 0;
