@@ -164,7 +164,7 @@ namespace PrinoRa {
 
                     xmlDoc.Load(XMLSourceFile.Trim());
 
-                    nodes = xmlDoc.GetElementsByTagName(DEFAULT_SIGNATURE_ELEMENT_NAME);
+                    nodes = xmlDoc.GetElementsByTagName(DEFAULT_SIGNATURE_ELEMENT_NAME, SignedXml.XmlDsigNamespaceUrl);
                     if (nodes == null || nodes.Count < 1) {
                         ReturnCode = 7;
                         ReturnText = string.Format("XML element [{0}] not found in XML source file [{1}]", DEFAULT_SIGNATURE_ELEMENT_NAME, XMLSourceFile.Trim());

@@ -153,7 +153,9 @@ namespace PrinoRa
 					CertStr = CertStr + "<FriendlyName>" + helper.XMLString( Cert.PublicKey.Oid.FriendlyName ) + "</FriendlyName>" + Environment.NewLine;
 					CertStr = CertStr + "<Archived>" + helper.XMLString( Cert.Archived.ToString() ) + "</Archived>" + Environment.NewLine;
 					CertStr = CertStr + "<IssuerName>" + helper.XMLString( Cert.IssuerName.Name ) + "</IssuerName>" + Environment.NewLine;
-					CertStr = CertStr + "<PublicKeyAlgorithm>" + helper.XMLString( Cert.PublicKey.Key.SignatureAlgorithm ) + "</PublicKeyAlgorithm>" + Environment.NewLine;
+					// PublicKey.Key reads only RSA and DSA keys; an elliptic-curve key (1.2.840.10045.2.1)
+					// gives its algorithm name instead.
+					CertStr = CertStr + "<PublicKeyAlgorithm>" + helper.XMLString( Cert.PublicKey.Oid.Value == "1.2.840.10045.2.1" ? Cert.PublicKey.Oid.FriendlyName : Cert.PublicKey.Key.SignatureAlgorithm ) + "</PublicKeyAlgorithm>" + Environment.NewLine;
 					CertStr = CertStr + "<PublicKeyFormat>" + helper.XMLString( Cert.PublicKey.EncodedKeyValue.Format( false ) ) + "</PublicKeyFormat>" + Environment.NewLine;
 					CertStr = CertStr + "<Thumbprint>" + helper.XMLString( Cert.Thumbprint ) + "</Thumbprint>" + Environment.NewLine;
 					CertStr = CertStr + "<Version>" + helper.XMLString( Cert.Version.ToString() ) + "</Version>" + Environment.NewLine;

@@ -140,23 +140,26 @@ namespace PrinoRa {
 
                                         strReplacement = "xmlns:" + theNS.ToLower().Trim() + "=";
                                         // Matching is on the lowered line, so prefixes are
-                                        // case-insensitive; only the first occurrence per line and
-                                        // prefix is replaced.
+                                        // case-insensitive; every occurrence on the line is
+                                        // replaced.
                                         pos = theLine.ToLower().IndexOf(strReplacement);
-                                        if (pos > -1) {
+                                        while (pos > -1) {
                                             theLine = theLine.Substring(0, pos) + "xmlns=" + theLine.Substring(pos + strReplacement.Length);
+                                            pos = theLine.ToLower().IndexOf(strReplacement, pos);
                                         }
 
                                         strReplacement = "<" + theNS.ToLower().Trim() + ":";
                                         pos = theLine.ToLower().IndexOf(strReplacement);
-                                        if (pos > -1) {
+                                        while (pos > -1) {
                                             theLine = theLine.Substring(0, pos) + "<" + theLine.Substring(pos + strReplacement.Length);
+                                            pos = theLine.ToLower().IndexOf(strReplacement, pos);
                                         }
 
                                         strReplacement = "</" + theNS.ToLower().Trim() + ":";
                                         pos = theLine.ToLower().IndexOf(strReplacement);
-                                        if (pos > -1) {
+                                        while (pos > -1) {
                                             theLine = theLine.Substring(0, pos) + "</" + theLine.Substring(pos + strReplacement.Length);
+                                            pos = theLine.ToLower().IndexOf(strReplacement, pos);
                                         }
 
                                     }

@@ -27,6 +27,7 @@ namespace PrinoRa {
             SignedXml signedXml = null;
             XmlNodeList nodes = null;
             XmlElement element = null;
+            X509Certificate2 signer = null;
 
             int TotalCheckedOK = 0;
 
@@ -53,7 +54,7 @@ namespace PrinoRa {
 
                     doc.Load(XMLSourceFile.Trim());
 
-                    nodes = doc.GetElementsByTagName(DEFAULT_SIGNATURE_ELEMENT_NAME);
+                    nodes = doc.GetElementsByTagName(DEFAULT_SIGNATURE_ELEMENT_NAME, SignedXml.XmlDsigNamespaceUrl);
                     if (nodes == null || nodes.Count < 1) {
                         ReturnCode = 7;
                         ReturnText = string.Format("XML element [{0}] not found in XML source file [{1}]", DEFAULT_SIGNATURE_ELEMENT_NAME, XMLSourceFile.Trim());
@@ -69,9 +70,16 @@ namespace PrinoRa {
                             signedXml = new SignedXml(doc);
                             signedXml.LoadXml(element);
 
-                            // Verifies with the key carried in the signature's KeyInfo, not
-                            // against any trusted list.
-                            if (signedXml.CheckSignature())
+                            signer = null;
+                            foreach (KeyInfoClause clause in signedXml.KeyInfo) {
+                                if (clause is KeyInfoX509Data && ((KeyInfoX509Data)clause).Certificates != null)
+                                    signer = (X509Certificate2)((KeyInfoX509Data)clause).Certificates[0];
+                            }
+
+                            // Verifies with the certificate carried in the signature's KeyInfo,
+                            // which must chain to a trusted root and not be revoked; a bare key
+                            // verifies nothing.
+                            if (signer != null && signedXml.CheckSignature(signer, false))
                                 TotalCheckedOK++;
 
                         }

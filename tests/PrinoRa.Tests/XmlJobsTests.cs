@@ -1,4 +1,5 @@
 using System.IO;
+using System.Text.RegularExpressions;
 using System.Xml;
 using Xunit;
 
@@ -18,6 +19,7 @@ namespace PrinoRa.Tests
         [Fact]
         public void SignWithPfxFileThenCheckGoodAndTamperedCopies()
         {
+            TestFiles.PutCertificateInStore();
             string source = TestFiles.Write("nfe.xml", TestFiles.NFe);
             string signed = Sign(source, TestFiles.Pfx, "infNFe", "FILE", TestFiles.PfxPassword);
             Assert.Equal(0, rc);
@@ -36,6 +38,22 @@ namespace PrinoRa.Tests
             Assert.Equal(0, checker.CheckXMLSignature(tampered, "", ref found, ref rc, ref rt));
             Assert.Equal(1, found);
             Assert.Equal(0, rc);
+
+            // A Signature of another namespace is no signature; a prefixed one is.
+            string unrelated = TestFiles.Write("unrelated.xml", signedText.Replace("</NFe>", "<Signature xmlns=\"urn:outro\"/></NFe>"));
+            Assert.Equal(1, checker.CheckXMLSignature(unrelated, "", ref found, ref rc, ref rt));
+            Assert.Equal(1, found);
+            string signature = signedText.Substring(signedText.IndexOf("<Signature "), signedText.IndexOf("</Signature>") + 12 - signedText.IndexOf("<Signature "));
+            string prefixed = TestFiles.Write("prefixed.xml", signedText.Replace(signature, Regex.Replace(signature, "<(/?)(\\w)", "<$1ds:$2").Replace("xmlns=", "xmlns:ds=")));
+            checker.CheckXMLSignature(prefixed, "", ref found, ref rc, ref rt);
+            Assert.Equal(1, found);
+            Assert.Equal(0, rc);
+
+            // A valid signature by a certificate that no trusted root issued verifies nothing.
+            string forged = Sign(source, TestFiles.UntrustedPfx, "infNFe", "FILE", TestFiles.PfxPassword);
+            Assert.Equal(0, rc);
+            Assert.Equal(0, checker.CheckXMLSignature(forged, "", ref found, ref rc, ref rt));
+            Assert.Equal(1, found);
         }
 
         [Fact]
@@ -80,6 +98,14 @@ namespace PrinoRa.Tests
             doc.Load(result);
             Assert.Equal("http://www.portalfiscal.inf.br/nfe", doc.DocumentElement.NamespaceURI);
             Assert.Equal("1", doc.GetElementsByTagName("ide")[0].InnerText);
+
+            // Every prefixed tag on a line loses its prefix, not just the first.
+            source = TestFiles.Write("oneline.xml", "<?xml version=\"1.0\"?><NFe xmlns:nfe=\"urn:x\"><nfe:a><nfe:b>2</nfe:b></nfe:a></NFe>");
+            result = cleaner.CleanUpXML(source, "nfe", "", "YES", ref rc, ref rt);
+            Assert.Equal(0, rc);
+            Assert.DoesNotContain("nfe:", File.ReadAllText(result));
+            doc.Load(result);
+            Assert.Equal("2", doc.GetElementsByTagName("b")[0].InnerText);
         }
 
         [Fact]
@@ -117,6 +143,9 @@ namespace PrinoRa.Tests
             XmlDocument doc = new XmlDocument();
             doc.Load(extracted);
             Assert.Contains(TestFiles.CertName, doc.SelectSingleNode("//SignedXmlFile/My/Certficate/SubjectName").InnerText);
+
+            extracted = certificates.ExtractWinCertificate(TestFiles.Write("unrelated.xml", File.ReadAllText(signed).Replace("</NFe>", "<Signature xmlns=\"urn:outro\"/></NFe>")), "", ref rc, ref rt);
+            Assert.True(rc == 0, rt);
         }
 
         [Fact]
