@@ -54,7 +54,8 @@ namespace weltetra.reader.api
         /// </summary>
         private static readonly int M_TIMEOUT = 12000;
         /// <summary>
-        /// Serves both as the port write timeout and as the wait for each ack.
+        /// Serves as the port write timeout, as the wait for each ack and as the wait for a previous
+        /// connection's reading thread to end.
         /// </summary>
         private static readonly int M_WAITING = 2664;    // for command
 
@@ -89,6 +90,7 @@ namespace weltetra.reader.api
         private List<PACKET> packets = new List<PACKET>();
         private object lockOfPackets = new object();
         private AutoResetEvent ack = new AutoResetEvent(false);
+        private Thread serialThread = null;
         #endregion 최고급
 
         #endregion
@@ -326,8 +328,6 @@ namespace weltetra.reader.api
 
         public bool ConnectSerial(string portName, int baudRate)
         {
-            Initialize();
-
             bool success = false;
             // Starts as Disconnected and becomes Connected only when the port opened and the
             // thread started; on failure Message holds the exception text.
@@ -336,6 +336,10 @@ namespace weltetra.reader.api
             try
             {
                 if (port != null) port.Close();
+                // The previous connection's reading thread ends on the closed port before the
+                // shared state is reset and a new thread starts.
+                if (serialThread != null) serialThread.Join(M_WAITING);
+                Initialize();
 
                 port = new SerialPort(portName, baudRate, Parity.None, 8, StopBits.One);
                 port.Open();
@@ -345,7 +349,7 @@ namespace weltetra.reader.api
                 port.ReadTimeout = 333;
                 port.WriteTimeout = M_WAITING; // 2664
 
-                Thread serialThread = new Thread(new ParameterizedThreadStart(SerialHandler));
+                serialThread = new Thread(new ParameterizedThreadStart(SerialHandler));
                 serialThread.Start(this);
 
                 success = true;

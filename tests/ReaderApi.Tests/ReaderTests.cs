@@ -69,6 +69,16 @@ namespace ReaderApi.Tests
         public void ConnectThenCloseRaisesConnectedAndDisconnected()
         {
             Connect(PacketType.Default);
+            // Connecting again ends the first connection's reading before the second one starts.
+            Assert.True(reader.ConnectSerial(port, 115200));
+            Assert.Equal(ReaderEventKind.Disconnected, Next().Kind);
+            Assert.Equal(ReaderEventKind.Connected, Next().Kind);
+            for (int i = 0; i < 3; i++)
+            {
+                reader.GetPower();
+                Assert.Equal("0120", Reply(ReaderEventKind.Power));
+            }
+            Assert.True(reader.IsHandling);
             reader.Close(CloseType.Close);
             ReaderEventArgs e = Next();
             Assert.Equal(ReaderEventKind.Disconnected, e.Kind);
