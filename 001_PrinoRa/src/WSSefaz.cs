@@ -37,7 +37,7 @@ namespace PrinoRa
         private const string SERVICES_REVOKED = "({0}) is not a valid SEFAZ service anymore";
         /// <summary>
         /// A store location wrapped as "&lt;&lt;name&gt;&gt;" is stripped of these markers, and the
-        /// certificate is then looked up without the CPF filter.
+        /// certificate is then looked up without the CNPJ filter.
         /// </summary>
         private const string CERT_SPECIAL_PREFIX = "<<";
         private const string CERT_SPECIAL_SUFFIX = ">>";
@@ -722,26 +722,26 @@ namespace PrinoRa
                                     string ServiceName, string ServiceEndPoint, string PreserveWhiteSpaces,
                                     ref int ReturnCode, ref string ReturnText)
         {
-            X509Certificate2 serverCertificate = null;
+            X509Certificate2 clientCertificate = null;
             string strRetorno = string.Empty; string strXMLHeader = string.Empty;
             XmlDocument tempXMLDoc = null; XmlTextWriter tXtr = null;
             WinCertificatesStore wCstore = null;
-            NfeCancelamento Nfe = null; NfeConsulta Nfe2 = null; NfeInutilizacao Nfe3 = null;
-            NfeRecepcao Nfe4 = null; NfeRetRecepcao Nfe5 = null; NfeStatusServico Nfe6 = null;
+            NfeCancelamento nfeCancelamento = null; NfeConsulta nfeConsulta = null; NfeInutilizacao nfeInutilizacao = null;
+            NfeRecepcao nfeRecepcao = null; NfeRetRecepcao nfeRetRecepcao = null; NfeStatusServico nfeStatusServico = null;
             CadConsultaCadastro cad = null;
             NFeDistribuicaoDFe.NFeDistribuicaoDFe nfeDistDFe = null;
             Web_References.CTeDistribuicaoDFe.CTeDistribuicaoDFe cteDistDFe = null;
             NetworkCredential myCred = null; WebProxy proxy = null; string XMLOutput = string.Empty;
             string strServiceHostWebSite = string.Empty;
-            string version_control_fmt_strCNPJ = string.Empty;
-            string version_control_fmt_strCPF = string.Empty;
+            string strCNPJ = string.Empty;
+            string strCNPJHex = string.Empty;
             string CertLocationSpecialPwd = string.Empty;
             // Separator built from the character with code 1. On the STORE path, text after it is
             // split off from CertLocation and passed to CNPJFromXmlFile.Get.
             string CertLocationSpecialPW_PATTERN = Convert.ToChar(1).ToString();
             // Alternative separator, checked only when the code-1 separator does not split
             // CertLocation.
-            string CertLocationSpecialDNormalize_PATTERN_0 = "x0x";
+            string CertLocationSpecialPW_PATTERN_ALT = "x0x";
             int WSTimeout = 0;
             bool responseXmlInitialized = false; bool legacyWSCallDenied = false; bool newWSCallDenied = false;
             bool thisIsAnDpecInvoke = false;
@@ -837,7 +837,7 @@ namespace PrinoRa
             string strXmlVersion = string.Empty;
             string strXMLUFCode = string.Empty;
             string tmp_cert_expiry_date = string.Empty;
-            bool pfxAliasCertLÕcation = false;
+            bool pfxAliasCertLocation = false;
 
             try
             {
@@ -904,11 +904,11 @@ namespace PrinoRa
                             {
                                 // Without a password the file is opened as-is. A file that needs a
                                 // password fails here, and the exception is reported with code 2.
-                                serverCertificate = new X509Certificate2(new X509Certificate(CertLocation.Trim()));
+                                clientCertificate = new X509Certificate2(new X509Certificate(CertLocation.Trim()));
                             }
                             else
                             {
-                                serverCertificate = new X509Certificate2(new X509Certificate(CertLocation.Trim(), CertLocationPwd.Trim()));
+                                clientCertificate = new X509Certificate2(new X509Certificate(CertLocation.Trim(), CertLocationPwd.Trim()));
                             }
                         }
                         else //Origem do Certificado: STORE (Modelo A3)
@@ -919,38 +919,38 @@ namespace PrinoRa
                                 CertLocationSpecialPwd = CertLocation.Substring(CertLocation.IndexOf(CertLocationSpecialPW_PATTERN) + CertLocationSpecialPW_PATTERN.Length);
                                 CertLocation = CertLocation.Substring(0, CertLocation.IndexOf(CertLocationSpecialPW_PATTERN));
                             }
-                            else if (CertLocation.IndexOf(CertLocationSpecialDNormalize_PATTERN_0) > 0 &&
-                                        CertLocation.IndexOf(CertLocationSpecialDNormalize_PATTERN_0) < CertLocation.Length - (CertLocationSpecialDNormalize_PATTERN_0.Length))
+                            else if (CertLocation.IndexOf(CertLocationSpecialPW_PATTERN_ALT) > 0 &&
+                                        CertLocation.IndexOf(CertLocationSpecialPW_PATTERN_ALT) < CertLocation.Length - (CertLocationSpecialPW_PATTERN_ALT.Length))
                             {
-                                CertLocationSpecialPwd = CertLocation.Substring(CertLocation.IndexOf(CertLocationSpecialDNormalize_PATTERN_0) + CertLocationSpecialDNormalize_PATTERN_0.Length);
-                                CertLocation = CertLocation.Substring(0, CertLocation.IndexOf(CertLocationSpecialDNormalize_PATTERN_0));
+                                CertLocationSpecialPwd = CertLocation.Substring(CertLocation.IndexOf(CertLocationSpecialPW_PATTERN_ALT) + CertLocationSpecialPW_PATTERN_ALT.Length);
+                                CertLocation = CertLocation.Substring(0, CertLocation.IndexOf(CertLocationSpecialPW_PATTERN_ALT));
                             }
                             // Must run after the split above, so a trailing separator part cannot
                             // prevent the "<<...>>" form from matching.
-                            pfxAliasCertLÕcation = CertLocation.Trim().StartsWith(CERT_SPECIAL_PREFIX) && CertLocation.Trim().EndsWith(CERT_SPECIAL_SUFFIX);
-                            if (pfxAliasCertLÕcation)
+                            pfxAliasCertLocation = CertLocation.Trim().StartsWith(CERT_SPECIAL_PREFIX) && CertLocation.Trim().EndsWith(CERT_SPECIAL_SUFFIX);
+                            if (pfxAliasCertLocation)
                             {
                                 // The length argument is the trimmed length minus 4, which drops
                                 // both markers. For example, "<<MyCert>>" (10 chars) becomes
                                 // Substring(2, 6) = "MyCert".
-                                CertLocation = CertLocation.Trim().Substring(CERT_SPECIAL_PREFIX.Length, (CertLocation.Trim().Length - ("<<>>").Length));
+                                CertLocation = CertLocation.Trim().Substring(CERT_SPECIAL_PREFIX.Length, CertLocation.Trim().Length - (CERT_SPECIAL_PREFIX.Length + CERT_SPECIAL_SUFFIX.Length));
                             }
-                            // Reads the CNPJ and CPF from the source XML. The CNPJ appears in the
-                            // code-5 error text; the CPF narrows the store lookup unless the alias
-                            // form was used.
-                            CNPJFromXmlFile.Get(XMLSourceFile, CertLocationSpecialPwd, ref version_control_fmt_strCNPJ, ref version_control_fmt_strCPF);
+                            // Reads the CNPJ and its hex codes from the source XML. The CNPJ
+                            // appears in the code-5 error text; the hex codes narrow the store
+                            // lookup unless the alias form was used.
+                            CNPJFromXmlFile.Get(XMLSourceFile, CertLocationSpecialPwd, ref strCNPJ, ref strCNPJHex);
                             wCstore = new WinCertificatesStore();
-                            serverCertificate = wCstore.GetCertificate(CertLocation.Trim(), pfxAliasCertLÕcation? string.Empty: version_control_fmt_strCPF);
+                            clientCertificate = wCstore.GetCertificate(CertLocation.Trim(), pfxAliasCertLocation? string.Empty: strCNPJHex);
                         }
 
                         // Code 5 means no certificate was found or loaded. Code 6 means it has no
                         // private key, which the TLS client authentication needs.
-                        if (serverCertificate == null)
+                        if (clientCertificate == null)
                         {
                             ReturnCode = 5;
-                            ReturnText = string.Format("Failed to load certificate [{0}/{1}] for CNPJ {2}", CertOrigin.Trim(), CertLocation.Trim(), version_control_fmt_strCNPJ);
+                            ReturnText = string.Format("Failed to load certificate [{0}/{1}] for CNPJ {2}", CertOrigin.Trim(), CertLocation.Trim(), strCNPJ);
                         }
-                        else if (!serverCertificate.HasPrivateKey)
+                        else if (!clientCertificate.HasPrivateKey)
                         {
                             ReturnCode = 6;
                             ReturnText = string.Format("Certificate [{0}/{1}] has no private key", CertOrigin.Trim(), CertLocation.Trim());
@@ -960,7 +960,7 @@ namespace PrinoRa
                             // Saves NotAfter in a fixed day/month/year format with milliseconds,
                             // invariant of culture separators. It is written beside the response
                             // file on success.
-                            tmp_cert_expiry_date = string.Format("{0:dd'/'MM'/'yyyy' 'HH':'mm':'ss','fff}", serverCertificate.NotAfter);
+                            tmp_cert_expiry_date = string.Format("{0:dd'/'MM'/'yyyy' 'HH':'mm':'ss','fff}", clientCertificate.NotAfter);
 
                             if (ProxyServer.Trim() != string.Empty)
                             {
@@ -1053,7 +1053,7 @@ namespace PrinoRa
                                     NfeRec = new WSNfeRecepcao2.NfeRecepcao2();
                                     NfeRec.SoapVersion = SoapProtocolVersion.Soap12;
                                     NfeRec.Url = ServiceEndPoint.Trim();
-                                    NfeRec.ClientCertificates.Add(serverCertificate);
+                                    NfeRec.ClientCertificates.Add(clientCertificate);
                                     // Set before the call so that, once any branch is entered, the
                                     // response is processed even though a null reply throws first.
                                     responseXmlInitialized = true;
@@ -1095,7 +1095,7 @@ namespace PrinoRa
                                             nFeAutorizacao4BA = new Web_References.WSNFeAutorizacao4BA.NFeAutorizacao4();
                                             nFeAutorizacao4BA.SoapVersion = SoapProtocolVersion.Soap12;
                                             nFeAutorizacao4BA.Url = ServiceEndPoint.Trim();
-                                            nFeAutorizacao4BA.ClientCertificates.Add(serverCertificate);
+                                            nFeAutorizacao4BA.ClientCertificates.Add(clientCertificate);
                                             responseXmlInitialized = true;
 
                                             if (proxy != null)
@@ -1117,7 +1117,7 @@ namespace PrinoRa
                                             nFeAutorizacao4MG31 = new WSNFeAutorizacao4MG31.NFeAutorizacao4();
                                             nFeAutorizacao4MG31.SoapVersion = SoapProtocolVersion.Soap12;
                                             nFeAutorizacao4MG31.Url = ServiceEndPoint.Trim();
-                                            nFeAutorizacao4MG31.ClientCertificates.Add(serverCertificate);
+                                            nFeAutorizacao4MG31.ClientCertificates.Add(clientCertificate);
                                             responseXmlInitialized = true;
 
                                             if (proxy != null)
@@ -1139,7 +1139,7 @@ namespace PrinoRa
                                             nFeAutorizacao4RS43 = new WSNFeAutorizacao4RS43.NFeAutorizacao4();
                                             nFeAutorizacao4RS43.SoapVersion = SoapProtocolVersion.Soap12;
                                             nFeAutorizacao4RS43.Url = ServiceEndPoint.Trim();
-                                            nFeAutorizacao4RS43.ClientCertificates.Add(serverCertificate);
+                                            nFeAutorizacao4RS43.ClientCertificates.Add(clientCertificate);
                                             responseXmlInitialized = true;
 
                                             if (proxy != null)
@@ -1161,7 +1161,7 @@ namespace PrinoRa
                                             nFeAutorizacao4GO = new Web_References.WSNFeAutorizacao4GO.NFeAutorizacao4();
                                             nFeAutorizacao4GO.SoapVersion = SoapProtocolVersion.Soap12;
                                             nFeAutorizacao4GO.Url = ServiceEndPoint.Trim();
-                                            nFeAutorizacao4GO.ClientCertificates.Add(serverCertificate);
+                                            nFeAutorizacao4GO.ClientCertificates.Add(clientCertificate);
                                             responseXmlInitialized = true;
 
                                             if (proxy != null)
@@ -1183,7 +1183,7 @@ namespace PrinoRa
                                             nFeAutorizacao4SVAN = new WSNFeAutorizacao4SVAN.NFeAutorizacao4();
                                             nFeAutorizacao4SVAN.SoapVersion = SoapProtocolVersion.Soap12;
                                             nFeAutorizacao4SVAN.Url = ServiceEndPoint.Trim();
-                                            nFeAutorizacao4SVAN.ClientCertificates.Add(serverCertificate);
+                                            nFeAutorizacao4SVAN.ClientCertificates.Add(clientCertificate);
                                             responseXmlInitialized = true;
 
                                             if (proxy != null)
@@ -1205,7 +1205,7 @@ namespace PrinoRa
                                             nFeAutorizacao4 = new WSNfeAutorizacao4.NFeAutorizacao4();
                                             nFeAutorizacao4.SoapVersion = SoapProtocolVersion.Soap12;
                                             nFeAutorizacao4.Url = ServiceEndPoint.Trim();
-                                            nFeAutorizacao4.ClientCertificates.Add(serverCertificate);
+                                            nFeAutorizacao4.ClientCertificates.Add(clientCertificate);
                                             responseXmlInitialized = true;
 
                                             if (proxy != null)
@@ -1232,7 +1232,7 @@ namespace PrinoRa
                                             nFeAutorizacao3PR41 = new WSNFeAutorizacao3PR41.NfeAutorizacao3();
                                             nFeAutorizacao3PR41.SoapVersion = SoapProtocolVersion.Soap12;
                                             nFeAutorizacao3PR41.Url = ServiceEndPoint.Trim();
-                                            nFeAutorizacao3PR41.ClientCertificates.Add(serverCertificate);
+                                            nFeAutorizacao3PR41.ClientCertificates.Add(clientCertificate);
                                             responseXmlInitialized = true;
 
                                             if (proxy != null)
@@ -1256,7 +1256,7 @@ namespace PrinoRa
                                             nFeAutorizacao = new WSNFeAutorizacao.NfeAutorizacao();
                                             nFeAutorizacao.SoapVersion = SoapProtocolVersion.Soap12;
                                             nFeAutorizacao.Url = ServiceEndPoint.Trim();
-                                            nFeAutorizacao.ClientCertificates.Add(serverCertificate);
+                                            nFeAutorizacao.ClientCertificates.Add(clientCertificate);
                                             responseXmlInitialized = true;
 
                                             if (proxy != null)
@@ -1283,7 +1283,7 @@ namespace PrinoRa
                                     NfeRetRec = new WSNfeRetRecepcao2.NfeRetRecepcao2();
                                     NfeRetRec.SoapVersion = SoapProtocolVersion.Soap12;
                                     NfeRetRec.Url = ServiceEndPoint.Trim();
-                                    NfeRetRec.ClientCertificates.Add(serverCertificate);
+                                    NfeRetRec.ClientCertificates.Add(clientCertificate);
                                     responseXmlInitialized = true;
 
                                     if (proxy != null)
@@ -1312,7 +1312,7 @@ namespace PrinoRa
                                             nFeRetAutorizacao4BA = new Web_References.WSNFeRetAutorizacao4BA.NFeRetAutorizacao4();
                                             nFeRetAutorizacao4BA.SoapVersion = SoapProtocolVersion.Soap12;
                                             nFeRetAutorizacao4BA.Url = ServiceEndPoint.Trim();
-                                            nFeRetAutorizacao4BA.ClientCertificates.Add(serverCertificate);
+                                            nFeRetAutorizacao4BA.ClientCertificates.Add(clientCertificate);
                                             responseXmlInitialized = true;
 
                                             if (proxy != null)
@@ -1333,7 +1333,7 @@ namespace PrinoRa
                                             nFeRetAutorizacao4MG31 = new WSNFeRetAutorizacao4MG31.NFeRetAutorizacao4();
                                             nFeRetAutorizacao4MG31.SoapVersion = SoapProtocolVersion.Soap12;
                                             nFeRetAutorizacao4MG31.Url = ServiceEndPoint.Trim();
-                                            nFeRetAutorizacao4MG31.ClientCertificates.Add(serverCertificate);
+                                            nFeRetAutorizacao4MG31.ClientCertificates.Add(clientCertificate);
                                             responseXmlInitialized = true;
 
                                             if (proxy != null)
@@ -1354,7 +1354,7 @@ namespace PrinoRa
                                             nFeRetAutorizacao4RS43 = new WSNFeRetAutorizacao4RS43.NFeRetAutorizacao4();
                                             nFeRetAutorizacao4RS43.SoapVersion = SoapProtocolVersion.Soap12;
                                             nFeRetAutorizacao4RS43.Url = ServiceEndPoint.Trim();
-                                            nFeRetAutorizacao4RS43.ClientCertificates.Add(serverCertificate);
+                                            nFeRetAutorizacao4RS43.ClientCertificates.Add(clientCertificate);
                                             responseXmlInitialized = true;
 
                                             if (proxy != null)
@@ -1375,7 +1375,7 @@ namespace PrinoRa
                                             nFeRetAutorizacao4GO = new Web_References.WSNFeRetAutorizacao4GO.NFeRetAutorizacao4();
                                             nFeRetAutorizacao4GO.SoapVersion = SoapProtocolVersion.Soap12;
                                             nFeRetAutorizacao4GO.Url = ServiceEndPoint.Trim();
-                                            nFeRetAutorizacao4GO.ClientCertificates.Add(serverCertificate);
+                                            nFeRetAutorizacao4GO.ClientCertificates.Add(clientCertificate);
                                             responseXmlInitialized = true;
 
                                             if (proxy != null)
@@ -1396,7 +1396,7 @@ namespace PrinoRa
                                             nFeRetAutorizacao4SVAN = new WSNFeRetAutorizacao4SVAN.NFeRetAutorizacao4();
                                             nFeRetAutorizacao4SVAN.SoapVersion = SoapProtocolVersion.Soap12;
                                             nFeRetAutorizacao4SVAN.Url = ServiceEndPoint.Trim();
-                                            nFeRetAutorizacao4SVAN.ClientCertificates.Add(serverCertificate);
+                                            nFeRetAutorizacao4SVAN.ClientCertificates.Add(clientCertificate);
                                             responseXmlInitialized = true;
 
                                             if (proxy != null)
@@ -1417,7 +1417,7 @@ namespace PrinoRa
                                             nFeRetAutorizacao4 = new WSNfeRetAutorizacao4.NFeRetAutorizacao4();
                                             nFeRetAutorizacao4.SoapVersion = SoapProtocolVersion.Soap12;
                                             nFeRetAutorizacao4.Url = ServiceEndPoint.Trim();
-                                            nFeRetAutorizacao4.ClientCertificates.Add(serverCertificate);
+                                            nFeRetAutorizacao4.ClientCertificates.Add(clientCertificate);
                                             responseXmlInitialized = true;
 
                                             if (proxy != null)
@@ -1443,7 +1443,7 @@ namespace PrinoRa
                                             nFeRetAutorizacao3PR41 = new WSNFeRetAutorizacao3PR41.NfeRetAutorizacao3();
                                             nFeRetAutorizacao3PR41.SoapVersion = SoapProtocolVersion.Soap12;
                                             nFeRetAutorizacao3PR41.Url = ServiceEndPoint.Trim();
-                                            nFeRetAutorizacao3PR41.ClientCertificates.Add(serverCertificate);
+                                            nFeRetAutorizacao3PR41.ClientCertificates.Add(clientCertificate);
                                             responseXmlInitialized = true;
 
                                             if (proxy != null)
@@ -1468,7 +1468,7 @@ namespace PrinoRa
                                             nFeRetAutorizacao = new WSNFeRetAutorizacao.NfeRetAutorizacao();
                                             nFeRetAutorizacao.SoapVersion = SoapProtocolVersion.Soap12;
                                             nFeRetAutorizacao.Url = ServiceEndPoint.Trim();
-                                            nFeRetAutorizacao.ClientCertificates.Add(serverCertificate);
+                                            nFeRetAutorizacao.ClientCertificates.Add(clientCertificate);
                                             responseXmlInitialized = true;
 
                                             if (proxy != null)
@@ -1501,7 +1501,7 @@ namespace PrinoRa
                                             nFeStatusServico4BA = new Web_References.WSNFeStatusServico4BA.NFeStatusServico4();
                                             nFeStatusServico4BA.SoapVersion = SoapProtocolVersion.Soap12;
                                             nFeStatusServico4BA.Url = ServiceEndPoint.Trim();
-                                            nFeStatusServico4BA.ClientCertificates.Add(serverCertificate);
+                                            nFeStatusServico4BA.ClientCertificates.Add(clientCertificate);
                                             responseXmlInitialized = true;
 
                                             if (proxy != null)
@@ -1522,7 +1522,7 @@ namespace PrinoRa
                                             nFeStatusServico4MG31 = new WSNFeStatusServico4MG31.NFeStatusServico4();
                                             nFeStatusServico4MG31.SoapVersion = SoapProtocolVersion.Soap12;
                                             nFeStatusServico4MG31.Url = ServiceEndPoint.Trim();
-                                            nFeStatusServico4MG31.ClientCertificates.Add(serverCertificate);
+                                            nFeStatusServico4MG31.ClientCertificates.Add(clientCertificate);
                                             responseXmlInitialized = true;
 
                                             if (proxy != null)
@@ -1543,7 +1543,7 @@ namespace PrinoRa
                                             nFeStatusServico4RS43 = new WSNFeStatusServico4RS43.NfeStatusServico4();
                                             nFeStatusServico4RS43.SoapVersion = SoapProtocolVersion.Soap12;
                                             nFeStatusServico4RS43.Url = ServiceEndPoint.Trim();
-                                            nFeStatusServico4RS43.ClientCertificates.Add(serverCertificate);
+                                            nFeStatusServico4RS43.ClientCertificates.Add(clientCertificate);
                                             responseXmlInitialized = true;
 
                                             if (proxy != null)
@@ -1564,7 +1564,7 @@ namespace PrinoRa
                                             nFeStatusServico4GO = new Web_References.WSNFeStatusServico4GO.NFeStatusServico4();
                                             nFeStatusServico4GO.SoapVersion = SoapProtocolVersion.Soap12;
                                             nFeStatusServico4GO.Url = ServiceEndPoint.Trim();
-                                            nFeStatusServico4GO.ClientCertificates.Add(serverCertificate);
+                                            nFeStatusServico4GO.ClientCertificates.Add(clientCertificate);
                                             responseXmlInitialized = true;
 
                                             if (proxy != null)
@@ -1585,7 +1585,7 @@ namespace PrinoRa
                                             nFeStatusServico4SVAN = new WSNFeStatusServico4SVAN.NFeStatusServico4();
                                             nFeStatusServico4SVAN.SoapVersion = SoapProtocolVersion.Soap12;
                                             nFeStatusServico4SVAN.Url = ServiceEndPoint.Trim();
-                                            nFeStatusServico4SVAN.ClientCertificates.Add(serverCertificate);
+                                            nFeStatusServico4SVAN.ClientCertificates.Add(clientCertificate);
                                             responseXmlInitialized = true;
 
                                             if (proxy != null)
@@ -1606,7 +1606,7 @@ namespace PrinoRa
                                             nFeStatusServico4 = new WSNfeStatusServico4.NFeStatusServico4();
                                             nFeStatusServico4.SoapVersion = SoapProtocolVersion.Soap12;
                                             nFeStatusServico4.Url = ServiceEndPoint.Trim();
-                                            nFeStatusServico4.ClientCertificates.Add(serverCertificate);
+                                            nFeStatusServico4.ClientCertificates.Add(clientCertificate);
                                             responseXmlInitialized = true;
 
                                             if (proxy != null)
@@ -1632,7 +1632,7 @@ namespace PrinoRa
                                             nFeStatusServico3PR41 = new WSNFeStatusServico3PR41.NfeStatusServico3();
                                             nFeStatusServico3PR41.SoapVersion = SoapProtocolVersion.Soap12;
                                             nFeStatusServico3PR41.Url = ServiceEndPoint.Trim();
-                                            nFeStatusServico3PR41.ClientCertificates.Add(serverCertificate);
+                                            nFeStatusServico3PR41.ClientCertificates.Add(clientCertificate);
                                             responseXmlInitialized = true;
 
                                             if (proxy != null)
@@ -1656,7 +1656,7 @@ namespace PrinoRa
                                             NfeStatus = new WSNfeStatusServico2.NfeStatusServico2();
                                             NfeStatus.SoapVersion = SoapProtocolVersion.Soap12;
                                             NfeStatus.Url = ServiceEndPoint.Trim();
-                                            NfeStatus.ClientCertificates.Add(serverCertificate);
+                                            NfeStatus.ClientCertificates.Add(clientCertificate);
                                             responseXmlInitialized = true;
 
                                             if (proxy != null)
@@ -1688,7 +1688,7 @@ namespace PrinoRa
                                             nFeInutilizacao4BA = new Web_References.WSNFeInutilizacao4BA.NFeInutilizacao4();
                                             nFeInutilizacao4BA.SoapVersion = SoapProtocolVersion.Soap12;
                                             nFeInutilizacao4BA.Url = ServiceEndPoint.Trim();
-                                            nFeInutilizacao4BA.ClientCertificates.Add(serverCertificate);
+                                            nFeInutilizacao4BA.ClientCertificates.Add(clientCertificate);
                                             responseXmlInitialized = true;
 
                                             if (proxy != null)
@@ -1709,7 +1709,7 @@ namespace PrinoRa
                                             nFeInutilizacao4MG31 = new WSNFeInutilizacao4MG31.NFeInutilizacao4();
                                             nFeInutilizacao4MG31.SoapVersion = SoapProtocolVersion.Soap12;
                                             nFeInutilizacao4MG31.Url = ServiceEndPoint.Trim();
-                                            nFeInutilizacao4MG31.ClientCertificates.Add(serverCertificate);
+                                            nFeInutilizacao4MG31.ClientCertificates.Add(clientCertificate);
                                             responseXmlInitialized = true;
 
                                             if (proxy != null)
@@ -1730,7 +1730,7 @@ namespace PrinoRa
                                             nFeInutilizacao4RS43 = new WSNFeInutilizacao4RS43.NFeInutilizacao4();
                                             nFeInutilizacao4RS43.SoapVersion = SoapProtocolVersion.Soap12;
                                             nFeInutilizacao4RS43.Url = ServiceEndPoint.Trim();
-                                            nFeInutilizacao4RS43.ClientCertificates.Add(serverCertificate);
+                                            nFeInutilizacao4RS43.ClientCertificates.Add(clientCertificate);
                                             responseXmlInitialized = true;
 
                                             if (proxy != null)
@@ -1751,7 +1751,7 @@ namespace PrinoRa
                                             nFeInutilizacao4GO = new Web_References.WSNFeInutilizacao4GO.NFeInutilizacao4();
                                             nFeInutilizacao4GO.SoapVersion = SoapProtocolVersion.Soap12;
                                             nFeInutilizacao4GO.Url = ServiceEndPoint.Trim();
-                                            nFeInutilizacao4GO.ClientCertificates.Add(serverCertificate);
+                                            nFeInutilizacao4GO.ClientCertificates.Add(clientCertificate);
                                             responseXmlInitialized = true;
 
                                             if (proxy != null)
@@ -1772,7 +1772,7 @@ namespace PrinoRa
                                             nFeInutilizacao4SVAN = new WSNFeInutilizacao4SVAN.NFeInutilizacao4();
                                             nFeInutilizacao4SVAN.SoapVersion = SoapProtocolVersion.Soap12;
                                             nFeInutilizacao4SVAN.Url = ServiceEndPoint.Trim();
-                                            nFeInutilizacao4SVAN.ClientCertificates.Add(serverCertificate);
+                                            nFeInutilizacao4SVAN.ClientCertificates.Add(clientCertificate);
                                             responseXmlInitialized = true;
 
                                             if (proxy != null)
@@ -1793,7 +1793,7 @@ namespace PrinoRa
                                             nFeInutilizacao4 = new WSNfeInutilizacao4.NFeInutilizacao4();
                                             nFeInutilizacao4.SoapVersion = SoapProtocolVersion.Soap12;
                                             nFeInutilizacao4.Url = ServiceEndPoint.Trim();
-                                            nFeInutilizacao4.ClientCertificates.Add(serverCertificate);
+                                            nFeInutilizacao4.ClientCertificates.Add(clientCertificate);
                                             responseXmlInitialized = true;
 
                                             if (proxy != null)
@@ -1819,7 +1819,7 @@ namespace PrinoRa
                                             nFeInutilizacao3PR41 = new WSNFeInutilizacao3PR41.NfeInutilizacao3();
                                             nFeInutilizacao3PR41.SoapVersion = SoapProtocolVersion.Soap12;
                                             nFeInutilizacao3PR41.Url = ServiceEndPoint.Trim();
-                                            nFeInutilizacao3PR41.ClientCertificates.Add(serverCertificate);
+                                            nFeInutilizacao3PR41.ClientCertificates.Add(clientCertificate);
                                             responseXmlInitialized = true;
 
                                             if (proxy != null)
@@ -1844,7 +1844,7 @@ namespace PrinoRa
                                             nFeInutilizacaoBA29 = new WSNfeInutilizacaoBA29.NfeInutilizacao();
                                             nFeInutilizacaoBA29.SoapVersion = SoapProtocolVersion.Soap12;
                                             nFeInutilizacaoBA29.Url = ServiceEndPoint.Trim();
-                                            nFeInutilizacaoBA29.ClientCertificates.Add(serverCertificate);
+                                            nFeInutilizacaoBA29.ClientCertificates.Add(clientCertificate);
                                             responseXmlInitialized = true;
 
                                             if (proxy != null)
@@ -1869,7 +1869,7 @@ namespace PrinoRa
                                             NfeInut = new WSNfeInutilizacao2.NfeInutilizacao2();
                                             NfeInut.SoapVersion = SoapProtocolVersion.Soap12;
                                             NfeInut.Url = ServiceEndPoint.Trim();
-                                            NfeInut.ClientCertificates.Add(serverCertificate);
+                                            NfeInut.ClientCertificates.Add(clientCertificate);
                                             responseXmlInitialized = true;
 
                                             if (proxy != null)
@@ -1903,7 +1903,7 @@ namespace PrinoRa
                                             nFeConsulta4BA = new Web_References.WSNFeConsultaProtocolo4BA.NFeConsultaProtocolo4();
                                             nFeConsulta4BA.SoapVersion = SoapProtocolVersion.Soap12;
                                             nFeConsulta4BA.Url = ServiceEndPoint.Trim();
-                                            nFeConsulta4BA.ClientCertificates.Add(serverCertificate);
+                                            nFeConsulta4BA.ClientCertificates.Add(clientCertificate);
                                             responseXmlInitialized = true;
 
                                             if (proxy != null)
@@ -1924,7 +1924,7 @@ namespace PrinoRa
                                             nFeConsulta4MG31 = new WSNFeConsulta4MG31.NFeConsulta4();
                                             nFeConsulta4MG31.SoapVersion = SoapProtocolVersion.Soap12;
                                             nFeConsulta4MG31.Url = ServiceEndPoint.Trim();
-                                            nFeConsulta4MG31.ClientCertificates.Add(serverCertificate);
+                                            nFeConsulta4MG31.ClientCertificates.Add(clientCertificate);
                                             responseXmlInitialized = true;
 
                                             if (proxy != null)
@@ -1945,7 +1945,7 @@ namespace PrinoRa
                                             nFeConsulta4RS43 = new WSNFeConsulta4RS43.NFeConsultaProtocolo4();
                                             nFeConsulta4RS43.SoapVersion = SoapProtocolVersion.Soap12;
                                             nFeConsulta4RS43.Url = ServiceEndPoint.Trim();
-                                            nFeConsulta4RS43.ClientCertificates.Add(serverCertificate);
+                                            nFeConsulta4RS43.ClientCertificates.Add(clientCertificate);
                                             responseXmlInitialized = true;
 
                                             if (proxy != null)
@@ -1966,7 +1966,7 @@ namespace PrinoRa
                                             nFeConsulta4GO = new Web_References.WSNFeConsultaProtocolo4GO.NFeConsultaProtocolo4();
                                             nFeConsulta4GO.SoapVersion = SoapProtocolVersion.Soap12;
                                             nFeConsulta4GO.Url = ServiceEndPoint.Trim();
-                                            nFeConsulta4GO.ClientCertificates.Add(serverCertificate);
+                                            nFeConsulta4GO.ClientCertificates.Add(clientCertificate);
                                             responseXmlInitialized = true;
 
                                             if (proxy != null)
@@ -1987,7 +1987,7 @@ namespace PrinoRa
                                             nFeConsulta4SVAN = new WSNFeConsultaProtocolo4SVAN.NFeConsultaProtocolo4();
                                             nFeConsulta4SVAN.SoapVersion = SoapProtocolVersion.Soap12;
                                             nFeConsulta4SVAN.Url = ServiceEndPoint.Trim();
-                                            nFeConsulta4SVAN.ClientCertificates.Add(serverCertificate);
+                                            nFeConsulta4SVAN.ClientCertificates.Add(clientCertificate);
                                             responseXmlInitialized = true;
 
                                             if (proxy != null)
@@ -2008,7 +2008,7 @@ namespace PrinoRa
                                             nFeConsulta4 = new WSNfeConsulta4.NFeConsultaProtocolo4();
                                             nFeConsulta4.SoapVersion = SoapProtocolVersion.Soap12;
                                             nFeConsulta4.Url = ServiceEndPoint.Trim();
-                                            nFeConsulta4.ClientCertificates.Add(serverCertificate);
+                                            nFeConsulta4.ClientCertificates.Add(clientCertificate);
                                             responseXmlInitialized = true;
 
                                             if (proxy != null)
@@ -2036,7 +2036,7 @@ namespace PrinoRa
                                                 nFeConsultaBA29 = new WSNfeConsultaBA29.NfeConsulta();
                                                 nFeConsultaBA29.SoapVersion = SoapProtocolVersion.Soap12;
                                                 nFeConsultaBA29.Url = ServiceEndPoint.Trim();
-                                                nFeConsultaBA29.ClientCertificates.Add(serverCertificate);
+                                                nFeConsultaBA29.ClientCertificates.Add(clientCertificate);
                                                 responseXmlInitialized = true;
 
                                                 if (proxy != null)
@@ -2060,7 +2060,7 @@ namespace PrinoRa
                                                 nFeConsulta2BA29 = new WSNfeConsulta2BA29.NfeConsulta2();
                                                 nFeConsulta2BA29.SoapVersion = SoapProtocolVersion.Soap12;
                                                 nFeConsulta2BA29.Url = ServiceEndPoint.Trim();
-                                                nFeConsulta2BA29.ClientCertificates.Add(serverCertificate);
+                                                nFeConsulta2BA29.ClientCertificates.Add(clientCertificate);
                                                 responseXmlInitialized = true;
 
                                                 if (proxy != null)
@@ -2085,7 +2085,7 @@ namespace PrinoRa
                                             nFeConsulta3PR41 = new WSNFeConsulta3PR41.NfeConsulta3();
                                             nFeConsulta3PR41.SoapVersion = SoapProtocolVersion.Soap12;
                                             nFeConsulta3PR41.Url = ServiceEndPoint.Trim();
-                                            nFeConsulta3PR41.ClientCertificates.Add(serverCertificate);
+                                            nFeConsulta3PR41.ClientCertificates.Add(clientCertificate);
                                             responseXmlInitialized = true;
 
                                             if (proxy != null)
@@ -2109,7 +2109,7 @@ namespace PrinoRa
                                             NfeCons = new WSNfeConsulta2.NfeConsulta2();
                                             NfeCons.SoapVersion = SoapProtocolVersion.Soap12;
                                             NfeCons.Url = ServiceEndPoint.Trim();
-                                            NfeCons.ClientCertificates.Add(serverCertificate);
+                                            NfeCons.ClientCertificates.Add(clientCertificate);
                                             responseXmlInitialized = true;
 
                                             if (proxy != null)
@@ -2148,7 +2148,7 @@ namespace PrinoRa
                                             nFeRecepcaoEvento4BA = new Web_References.WSNFeRecepcaoEvento4BA.NFeRecepcaoEvento4();
                                             nFeRecepcaoEvento4BA.SoapVersion = SoapProtocolVersion.Soap12;
                                             nFeRecepcaoEvento4BA.Url = ServiceEndPoint.Trim();
-                                            nFeRecepcaoEvento4BA.ClientCertificates.Add(serverCertificate);
+                                            nFeRecepcaoEvento4BA.ClientCertificates.Add(clientCertificate);
                                             responseXmlInitialized = true;
 
                                             if (proxy != null)
@@ -2169,7 +2169,7 @@ namespace PrinoRa
                                             nFeRecepcaoEvento4MG31 = new WSNFeRecepcaoEvento4MG31.NFeRecepcaoEvento4();
                                             nFeRecepcaoEvento4MG31.SoapVersion = SoapProtocolVersion.Soap12;
                                             nFeRecepcaoEvento4MG31.Url = ServiceEndPoint.Trim();
-                                            nFeRecepcaoEvento4MG31.ClientCertificates.Add(serverCertificate);
+                                            nFeRecepcaoEvento4MG31.ClientCertificates.Add(clientCertificate);
                                             responseXmlInitialized = true;
 
                                             if (proxy != null)
@@ -2190,7 +2190,7 @@ namespace PrinoRa
                                             nFeRecepcaoEvento4RS43 = new WSNFeRecepcaoEvento4RS43.NFeRecepcaoEvento4();
                                             nFeRecepcaoEvento4RS43.SoapVersion = SoapProtocolVersion.Soap12;
                                             nFeRecepcaoEvento4RS43.Url = ServiceEndPoint.Trim();
-                                            nFeRecepcaoEvento4RS43.ClientCertificates.Add(serverCertificate);
+                                            nFeRecepcaoEvento4RS43.ClientCertificates.Add(clientCertificate);
                                             responseXmlInitialized = true;
 
                                             if (proxy != null)
@@ -2211,7 +2211,7 @@ namespace PrinoRa
                                             nFeRecepcaoEvento4GO = new Web_References.WSNFeRecepcaoEvento4GO.NFeRecepcaoEvento4();
                                             nFeRecepcaoEvento4GO.SoapVersion = SoapProtocolVersion.Soap12;
                                             nFeRecepcaoEvento4GO.Url = ServiceEndPoint.Trim();
-                                            nFeRecepcaoEvento4GO.ClientCertificates.Add(serverCertificate);
+                                            nFeRecepcaoEvento4GO.ClientCertificates.Add(clientCertificate);
                                             responseXmlInitialized = true;
 
                                             if (proxy != null)
@@ -2232,7 +2232,7 @@ namespace PrinoRa
                                             nFeRecepcaoEvento4SVAN = new WSNFeRecepcaoEvento4SVAN.NFeRecepcaoEvento4();
                                             nFeRecepcaoEvento4SVAN.SoapVersion = SoapProtocolVersion.Soap12;
                                             nFeRecepcaoEvento4SVAN.Url = ServiceEndPoint.Trim();
-                                            nFeRecepcaoEvento4SVAN.ClientCertificates.Add(serverCertificate);
+                                            nFeRecepcaoEvento4SVAN.ClientCertificates.Add(clientCertificate);
                                             responseXmlInitialized = true;
 
                                             if (proxy != null)
@@ -2253,7 +2253,7 @@ namespace PrinoRa
                                             nFeRecepcaoEvento4PR = new Web_References.WSNFeRecepcaoEvento4PR.NFeRecepcaoEvento4();
                                             nFeRecepcaoEvento4PR.SoapVersion = SoapProtocolVersion.Soap12;
                                             nFeRecepcaoEvento4PR.Url = ServiceEndPoint.Trim();
-                                            nFeRecepcaoEvento4PR.ClientCertificates.Add(serverCertificate);
+                                            nFeRecepcaoEvento4PR.ClientCertificates.Add(clientCertificate);
                                             responseXmlInitialized = true;
 
                                             if (proxy != null)
@@ -2274,7 +2274,7 @@ namespace PrinoRa
                                             nFeRecepcaoEvento4 = new Web_References.WSNFeRecepcaoEvento4.NFeRecepcaoEvento4();
                                             nFeRecepcaoEvento4.SoapVersion = SoapProtocolVersion.Soap12;
                                             nFeRecepcaoEvento4.Url = ServiceEndPoint.Trim();
-                                            nFeRecepcaoEvento4.ClientCertificates.Add(serverCertificate);
+                                            nFeRecepcaoEvento4.ClientCertificates.Add(clientCertificate);
                                             responseXmlInitialized = true;
 
                                             if (proxy != null)
@@ -2296,7 +2296,7 @@ namespace PrinoRa
                                             nFeRecepcaoEvento4SVRS = new Web_References.WSNFeRecepcaoEvento4SVRS.NFeRecepcaoEvento4();
                                             nFeRecepcaoEvento4SVRS.SoapVersion = SoapProtocolVersion.Soap12;
                                             nFeRecepcaoEvento4SVRS.Url = ServiceEndPoint.Trim();
-                                            nFeRecepcaoEvento4SVRS.ClientCertificates.Add(serverCertificate);
+                                            nFeRecepcaoEvento4SVRS.ClientCertificates.Add(clientCertificate);
                                             responseXmlInitialized = true;
 
                                             if (proxy != null)
@@ -2320,7 +2320,7 @@ namespace PrinoRa
                                         recepcaoEvento = new WSRecepcaoEvento.RecepcaoEvento();
                                         recepcaoEvento.SoapVersion = SoapProtocolVersion.Soap12;
                                         recepcaoEvento.Url = ServiceEndPoint.Trim();
-                                        recepcaoEvento.ClientCertificates.Add(serverCertificate);
+                                        recepcaoEvento.ClientCertificates.Add(clientCertificate);
                                         responseXmlInitialized = true;
 
                                         if (proxy != null)
@@ -2346,7 +2346,7 @@ namespace PrinoRa
                                     nfeDistDFe = new PrinoRa.NFeDistribuicaoDFe.NFeDistribuicaoDFe();
                                     nfeDistDFe.SoapVersion = SoapProtocolVersion.Soap12;
                                     nfeDistDFe.Url = ServiceEndPoint.Trim();
-                                    nfeDistDFe.ClientCertificates.Add(serverCertificate);
+                                    nfeDistDFe.ClientCertificates.Add(clientCertificate);
                                     responseXmlInitialized = true;
 
                                     if (proxy != null)
@@ -2368,7 +2368,7 @@ namespace PrinoRa
                                     cteDistDFe = new Web_References.CTeDistribuicaoDFe.CTeDistribuicaoDFe();
                                     cteDistDFe.SoapVersion = SoapProtocolVersion.Soap12;
                                     cteDistDFe.Url = ServiceEndPoint.Trim();
-                                    cteDistDFe.ClientCertificates.Add(serverCertificate);
+                                    cteDistDFe.ClientCertificates.Add(clientCertificate);
                                     responseXmlInitialized = true;
 
                                     if (proxy != null)
@@ -2390,7 +2390,7 @@ namespace PrinoRa
                                     dpecReceb = new WSDPecRecepcao.SCERecepcaoRFB();
                                     dpecReceb.SoapVersion = SoapProtocolVersion.Soap12;
                                     dpecReceb.Url = ServiceEndPoint.Trim();
-                                    dpecReceb.ClientCertificates.Add(serverCertificate);
+                                    dpecReceb.ClientCertificates.Add(clientCertificate);
                                     responseXmlInitialized = true;
 
                                     if (proxy != null)
@@ -2416,7 +2416,7 @@ namespace PrinoRa
                                     dpecCons = new WSDPecConsulta.SCEConsultaRFB();
                                     dpecCons.SoapVersion = SoapProtocolVersion.Soap12;
                                     dpecCons.Url = ServiceEndPoint.Trim();
-                                    dpecCons.ClientCertificates.Add(serverCertificate);
+                                    dpecCons.ClientCertificates.Add(clientCertificate);
                                     responseXmlInitialized = true;
 
                                     if (proxy != null)
@@ -2565,12 +2565,12 @@ namespace PrinoRa
             if (legacyWSCallDenied)
             {
                 DisposeWS(ref cad);
-                DisposeWS(ref Nfe);
-                DisposeWS(ref Nfe3);
-                DisposeWS(ref Nfe2);
-                DisposeWS(ref Nfe4);
-                DisposeWS(ref Nfe5);
-                DisposeWS(ref Nfe6);
+                DisposeWS(ref nfeCancelamento);
+                DisposeWS(ref nfeInutilizacao);
+                DisposeWS(ref nfeConsulta);
+                DisposeWS(ref nfeRecepcao);
+                DisposeWS(ref nfeRetRecepcao);
+                DisposeWS(ref nfeStatusServico);
             }
             else if (newWSCallDenied)
             {
