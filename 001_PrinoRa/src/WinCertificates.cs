@@ -183,14 +183,12 @@ namespace PrinoRa {
                             cert = null;
                             // Only X509Data clauses holding exactly one certificate are used; a
                             // later matching clause replaces an earlier one.
-                            foreach (KeyInfoClause kicAct in signedXml.KeyInfo) {
+                            foreach (KeyInfoClause clause in signedXml.KeyInfo) {
 
-                                if (!(kicAct is KeyInfoX509Data)) {
-
-                                } else {
-                                    KeyInfoX509Data kDataAct = kicAct as KeyInfoX509Data;
-                                    if (kDataAct.Certificates != null && kDataAct.Certificates.Count == 1)
-                                        cert = (X509Certificate2)kDataAct.Certificates[0];
+                                if (clause is KeyInfoX509Data) {
+                                    KeyInfoX509Data x509Data = clause as KeyInfoX509Data;
+                                    if (x509Data.Certificates != null && x509Data.Certificates.Count == 1)
+                                        cert = (X509Certificate2)x509Data.Certificates[0];
                                 }
                             }
 

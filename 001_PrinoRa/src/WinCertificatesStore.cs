@@ -37,10 +37,10 @@ namespace PrinoRa
 		{
 			X509Certificate2 certMatched = null;
 			X509Certificate2Collection certs = ListCertificatesOnStore( storeLocation, storeName );
-			bool chekedCNPJ = false;
+			bool cnpjMatched = false;
 			bool found = false;
 			AsnEncodedData asnData = null;
-			string[] distributedData = null;
+			string[] extensionFields = null;
 			string cnpjFromCertificate = string.Empty;
 
 			string strCompare = subjectName.Trim();
@@ -56,12 +56,12 @@ namespace PrinoRa
 			{
 				// Subject matching is a case-insensitive substring test with the spaces still in
 				// subjectName.
-				found = ( serialNumberOnly != string.Empty ) ? cert.SerialNumber.ToString() == serialNumberOnly : ( cert.Subject.Trim().ToUpper().IndexOf( subjectName.Trim().ToUpper() ) > -1 );
+				found = ( serialNumberOnly != string.Empty ) ? cert.SerialNumber == serialNumberOnly : ( cert.Subject.Trim().ToUpper().IndexOf( subjectName.Trim().ToUpper() ) > -1 );
 				if( found )
 				{
 					if( CNPJHex == string.Empty )
 					{
-						chekedCNPJ = true;
+						cnpjMatched = true;
 					}
 					else
 					{
@@ -77,18 +77,18 @@ namespace PrinoRa
 							asnData = new AsnEncodedData( Ext.Oid, Ext.RawData );
 
 							// Format(false) returns one line, so commas separate the fields.
-							distributedData = asnData.Format( false ).Split( ",".ToCharArray() );
+							extensionFields = asnData.Format( false ).Split( ",".ToCharArray() );
 
-							for( int i = 0; i < distributedData.Length; i++ )
-								if( distributedData[ i ].IndexOf( "2.16.76.1.3.3" ) != -1 )
+							for( int i = 0; i < extensionFields.Length; i++ )
+								if( extensionFields[ i ].IndexOf( "2.16.76.1.3.3" ) != -1 )
 								{
-									cnpjFromCertificate = distributedData[ i ].Trim();
+									cnpjFromCertificate = extensionFields[ i ].Trim();
 									while( cnpjFromCertificate.IndexOf( SINGLE_SPACE ) > -1 )
 										cnpjFromCertificate = cnpjFromCertificate.Replace( SINGLE_SPACE, string.Empty );
 
 									if( cnpjFromCertificate.IndexOf( checkedCNPJ ) != -1 )
 									{
-										chekedCNPJ = true;
+										cnpjMatched = true;
 										// Leaves only the field loop; later extensions cannot
 										// clear the flag.
 										break;
@@ -97,7 +97,7 @@ namespace PrinoRa
 						}
 					}
 
-					if( chekedCNPJ )
+					if( cnpjMatched )
 					{
 						certMatched = cert;
 						break;
@@ -117,7 +117,7 @@ namespace PrinoRa
 			string CertStr = string.Empty;
 			EncodingHelper helper = null;
 			AsnEncodedData asnData = null;
-			string[] distributedData = null;
+			string[] extensionFields = null;
 
 			string CNPJ = string.Empty;
 
@@ -130,20 +130,20 @@ namespace PrinoRa
 				CertStr = CertStr + "<HasPrivateKey>" + helper.XMLString( Cert.HasPrivateKey.ToString() ) + "</HasPrivateKey>" + Environment.NewLine;
 				CertStr = CertStr + "<NotBefore>" + helper.XMLString( String.Format( "{0:dd'/'MM'/'yyyy' 'HH':'mm':'ss','fff}", Cert.NotBefore ) ) + "</NotBefore>" + Environment.NewLine;
 				CertStr = CertStr + "<NotAfter>" + helper.XMLString( String.Format( "{0:dd'/'MM'/'yyyy' 'HH':'mm':'ss','fff}", Cert.NotAfter ) ) + "</NotAfter>" + Environment.NewLine;
-				CertStr = CertStr + "<SerialNumber>" + helper.XMLString( Cert.SerialNumber.ToString() ) + "</SerialNumber>" + Environment.NewLine;
+				CertStr = CertStr + "<SerialNumber>" + helper.XMLString( Cert.SerialNumber ) + "</SerialNumber>" + Environment.NewLine;
 
 				foreach( X509Extension Ext in Cert.Extensions )
 				{
 					asnData = new AsnEncodedData( Ext.Oid, Ext.RawData );
 
-					distributedData = asnData.Format( false ).Split( ",".ToCharArray() );
+					extensionFields = asnData.Format( false ).Split( ",".ToCharArray() );
 
-					for( int i = 0; i < distributedData.Length; i++ )
-						if( distributedData[ i ].IndexOf( "2.16.76.1.3.3" ) != -1 )
+					for( int i = 0; i < extensionFields.Length; i++ )
+						if( extensionFields[ i ].IndexOf( "2.16.76.1.3.3" ) != -1 )
 						{
 							if( CNPJ != string.Empty )
 								CNPJ += " / ";
-							CNPJ += distributedData[ i ];
+							CNPJ += extensionFields[ i ];
 						}
 				}
 				CertStr = CertStr + "<on21676133>" + helper.XMLString( CNPJ ) + "</on21676133>" + Environment.NewLine;

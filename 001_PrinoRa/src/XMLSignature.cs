@@ -19,7 +19,7 @@ namespace PrinoRa {
         private const string DEFAULT_ELEMENT_NAME = "infNFe";
 
         /// <summary>
-        /// A store location wrapped as &lt;&lt;name&gt;&gt; is matched without the issuer taken
+        /// A store location wrapped as &lt;&lt;name&gt;&gt; is matched without the CNPJ taken
         /// from the XML file.
         /// </summary>
         private const string CERT_SPECIAL_PREFIX = "<<";
@@ -71,7 +71,7 @@ namespace PrinoRa {
             int itemIndex = 0;
             //Variables storing cert details
             string certOwnerCNPJ = string.Empty;
-            string certAuthority = string.Empty;
+            string certOwnerCNPJHex = string.Empty;
             string certPasswordOrCertLabel = string.Empty;
             // Control character 0x01 separates the store location from a label or password;
             // checked before "x0x".
@@ -155,13 +155,13 @@ namespace PrinoRa {
                                 CertLocation = CertLocation.Trim().Substring(CERT_SPECIAL_PREFIX.Length, CertLocation.Trim().Length - (CERT_SPECIAL_PREFIX.Length + CERT_SPECIAL_SUFFIX.Length));
                             }
 
-                            // Reads the CNPJ and issuer from the XML, using the label split off
-                            // above.
-                            PrinoRa.CNPJFromXmlFile.Get(XMLSourceFile, certPasswordOrCertLabel, ref certOwnerCNPJ, ref certAuthority);
+                            // Reads the CNPJ and its hex codes from the XML, using the label
+                            // split off above.
+                            PrinoRa.CNPJFromXmlFile.Get(XMLSourceFile, certPasswordOrCertLabel, ref certOwnerCNPJ, ref certOwnerCNPJHex);
 
                             winCertificatesStore = new WinCertificatesStore();
-                            // The issuer filter is dropped for <<...>> locations.
-                            cert = winCertificatesStore.GetCertificate(CertLocation.Trim(), UsingSpecialCertLocation?string.Empty:certAuthority);
+                            // The CNPJ filter is dropped for <<...>> locations.
+                            cert = winCertificatesStore.GetCertificate(CertLocation.Trim(), UsingSpecialCertLocation?string.Empty:certOwnerCNPJHex);
 
                         }
 
@@ -185,7 +185,7 @@ namespace PrinoRa {
                             c14 = new XmlDsigC14NTransform();
                             env = new XmlDsigEnvelopedSignatureTransform();
 
-                            keyInfoData = new KeyInfoX509Data((X509Certificate)cert, embed);
+                            keyInfoData = new KeyInfoX509Data(cert, embed);
                             keyInfo = new KeyInfo();
                             keyInfo.AddClause(keyInfoData);
 
