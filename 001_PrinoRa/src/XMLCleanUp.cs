@@ -128,9 +128,9 @@ namespace PrinoRa {
                     //Removes the namespace prefixes still on the file
                     try {
 
-                        reader = new System.IO.StreamReader((tmpResult).Trim(), true);
+                        reader = new System.IO.StreamReader(tmpResult.Trim(), true);
                         try {
-                            writer = new StreamWriter((result).Trim(), false, new UTF8Encoding());
+                            writer = new StreamWriter(result.Trim(), false, new UTF8Encoding());
                             try {
 
                                 theLine = reader.ReadLine();
@@ -185,13 +185,13 @@ namespace PrinoRa {
                                 // the code.
                                 writer.Close();
 
-                                if (File.Exists((result))) {
+                                if (File.Exists(result)) {
                                     ReturnCode = 0;
                                     ReturnText = string.Empty;
                                     tmpResult2 = result;
                                 } else {
                                     ReturnCode = 9;
-                                    ReturnText = string.Format("Response XML file [{0}] write error, or you don't have sufficient rights on it", (result));
+                                    ReturnText = string.Format("Response XML file [{0}] write error, or you don't have sufficient rights on it", result);
                                 }
 
                             }
@@ -199,8 +199,8 @@ namespace PrinoRa {
                             reader.Close();
                         }
                     } finally {
-                        if (System.IO.File.Exists((tmpResult))) {
-                            System.IO.File.Delete((tmpResult));
+                        if (System.IO.File.Exists(tmpResult)) {
+                            System.IO.File.Delete(tmpResult);
                         }
                     }
 
