@@ -347,7 +347,7 @@ namespace weltetra.reader.api
                 // The short read timeout wakes the loop about three times a second to check the
                 // reply timeout and send queued packets while nothing arrives.
                 port.ReadTimeout = 333;
-                port.WriteTimeout = M_WAITING; // 2664
+                port.WriteTimeout = M_WAITING;
 
                 serialThread = new Thread(new ParameterizedThreadStart(SerialHandler));
                 serialThread.Start(this);
@@ -397,7 +397,7 @@ namespace weltetra.reader.api
 
                     // The watch runs from the first byte of an incomplete frame or from sending a
                     // packet that wants a reply.
-                    if (watch.ElapsedMilliseconds > M_TIMEOUT)  //M_TIMEOUT=12000
+                    if (watch.ElapsedMilliseconds > M_TIMEOUT)
                     {
 
                         watch.Reset();
@@ -638,8 +638,7 @@ namespace weltetra.reader.api
         /// </summary>
         public bool Awake()
         {
-            SerialPort port = this.port;
-            bool success = Send(port, new byte[] { 0x01 }, 1);
+            Send(port, new byte[] { 0x01 }, 1);
 
             return WaitingForAck(M_WAITING);
         }
@@ -755,7 +754,7 @@ namespace weltetra.reader.api
                         if (Awake())
                         {
                             AddPacket(byteCmd, byteCmd.Length, false);
-                            if (WaitingForAck(M_WAITING)) watch.Start(); // 2664
+                            if (WaitingForAck(M_WAITING)) watch.Start();
                         }
 
                         break;
