@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Web.Services;
 using System.Web.Services.Protocols;
 using System.Xml.Serialization;
@@ -32,65 +31,63 @@ namespace WebRef
             try
             {
                 WebRef.br.com.brasiltributario.www.wsProdutos WS = new br.com.brasiltributario.www.wsProdutos();
-                List<WebRef.br.com.brasiltributario.www.Produto> Retorno =
-                    new List<br.com.brasiltributario.www.Produto>();
-                // The list only ever holds this one reply, so every read below uses index 0.
                 // Network errors, SOAP faults and deserialization errors all surface here and go
                 // to the catch.
-                Retorno.Add(WS.retornarInformacoesProdutoV2(idSegmento, login, senha, ean, ncm, nome, uf));
+                WebRef.br.com.brasiltributario.www.Produto Retorno =
+                    WS.retornarInformacoesProdutoV2(idSegmento, login, senha, ean, ncm, nome, uf);
 
                 // Fields are copied in this order. If one throws, for example on a string field
                 // the reply left null, the earlier ref parameters already hold new values and the
                 // later ones keep whatever the caller passed in.
-                r_idSegmento = Retorno[0].idSegmento.ToString();
-                r_ean = Retorno[0].ean.ToString();
-                r_ncm = Retorno[0].ncm.ToString();
-                r_nome = Retorno[0].nome.ToString();
-                r_uf = Retorno[0].uf.ToString();
-                r_nome_tipi = Retorno[0].nome_tipi.ToString();
-                r_unidade = Retorno[0].unidade.ToString();
+                r_idSegmento = Retorno.idSegmento.ToString();
+                r_ean = Retorno.ean.ToString();
+                r_ncm = Retorno.ncm.ToString();
+                r_nome = Retorno.nome.ToString();
+                r_uf = Retorno.uf.ToString();
+                r_nome_tipi = Retorno.nome_tipi.ToString();
+                r_unidade = Retorno.unidade.ToString();
                 // TipiExceptionCode is the reply's "ex" element.
-                r_ex = Retorno[0].TipiExceptionCode.ToString();
-                r_cest = Retorno[0].cest.ToString();
-                r_cst_icms = Retorno[0].cst_icms.ToString();
-                r_cst_icms_descr = Retorno[0].cst_icms_descr.ToString();
-                r_csosn_icms = Retorno[0].csosn_icms.ToString();
-                r_csosn_icms_descr = Retorno[0].csosn_icms_descr.ToString();
+                r_ex = Retorno.TipiExceptionCode.ToString();
+                r_cest = Retorno.cest.ToString();
+                r_cst_icms = Retorno.cst_icms.ToString();
+                r_cst_icms_descr = Retorno.cst_icms_descr.ToString();
+                r_csosn_icms = Retorno.csosn_icms.ToString();
+                r_csosn_icms_descr = Retorno.csosn_icms_descr.ToString();
                 // Decimal fields are formatted with the current thread culture, so 18.5 becomes
                 // "18.5" under the invariant culture and "18,5" under pt-BR.
-                r_base_icms_varejo = Retorno[0].base_icms_varejo.ToString();
-                r_aliquota_icms_varejo = Retorno[0].aliquota_icms_varejo.ToString();
-                r_perc_mva_rs = Retorno[0].perc_mva_rs.ToString();
-                r_perc_mva_4 = Retorno[0].perc_mva_4.ToString();
-                r_perc_mva_7 = Retorno[0].perc_mva_7.ToString();
-                r_perc_mva_outros = Retorno[0].perc_mva_outros.ToString();
-                r_base_icms = Retorno[0].base_icms.ToString();
-                r_aliquota_icms = Retorno[0].aliquota_icms.ToString();
-                r_base_legal_icms = Retorno[0].base_legal_icms.ToString();
-                r_cst_pis = Retorno[0].cst_pis.ToString();
-                r_cst_pis_descr = Retorno[0].cst_pis_descr.ToString();
-                r_tipo_credito = Retorno[0].tipo_credito.ToString();
-                r_cst_cofins = Retorno[0].cst_cofins.ToString();
-                r_cst_cofins_descr = Retorno[0].cst_cofins_descr.ToString();
-                r_base_pis_cofins = Retorno[0].base_pis_cofins.ToString();
-                r_aliquota_pis_real = Retorno[0].aliquota_pis_real.ToString();
-                r_aliquota_pis_presumido = Retorno[0].aliquota_pis_presumido.ToString();
-                r_aliquota_cofins_real = Retorno[0].aliquota_cofins_real.ToString();
-                r_aliquota_cofins_presumido = Retorno[0].aliquota_cofins_presumido.ToString();
-                r_aliquota_icms_ecf = Retorno[0].aliquota_icms_ecf.ToString();
-                r_base_legal_pis_cofins = Retorno[0].base_legal_pis_cofins.ToString();
-                r_natureza_operacao = Retorno[0].natureza_operacao.ToString();
-                r_far_registro = Retorno[0].far_registro.ToString();
-                r_far_ggrem = Retorno[0].far_ggrem.ToString();
-                r_far_fabricante = Retorno[0].far_fabricante.ToString();
-                r_far_composicao = Retorno[0].far_composicao.ToString();
-                r_far_substancia = Retorno[0].far_substancia.ToString();
-                r_far_pmf = Retorno[0].far_pmf.ToString();
-                r_far_pmf_icms0 = Retorno[0].far_pmf_icms0.ToString();
-                r_far_pmc = Retorno[0].far_pmc.ToString();
-                r_far_pmc_icms0 = Retorno[0].far_pmc_icms0.ToString();
-                r_far_tipo = Retorno[0].far_tipo.ToString();
-                r_far_lista = Retorno[0].far_lista.ToString();
+                r_base_icms_varejo = Retorno.base_icms_varejo.ToString();
+                r_aliquota_icms_varejo = Retorno.aliquota_icms_varejo.ToString();
+                r_perc_mva_rs = Retorno.perc_mva_rs.ToString();
+                r_perc_mva_4 = Retorno.perc_mva_4.ToString();
+                r_perc_mva_7 = Retorno.perc_mva_7.ToString();
+                r_perc_mva_outros = Retorno.perc_mva_outros.ToString();
+                r_base_icms = Retorno.base_icms.ToString();
+                r_aliquota_icms = Retorno.aliquota_icms.ToString();
+                r_base_legal_icms = Retorno.base_legal_icms.ToString();
+                r_cst_pis = Retorno.cst_pis.ToString();
+                r_cst_pis_descr = Retorno.cst_pis_descr.ToString();
+                r_tipo_credito = Retorno.tipo_credito.ToString();
+                r_cst_cofins = Retorno.cst_cofins.ToString();
+                r_cst_cofins_descr = Retorno.cst_cofins_descr.ToString();
+                r_base_pis_cofins = Retorno.base_pis_cofins.ToString();
+                r_aliquota_pis_real = Retorno.aliquota_pis_real.ToString();
+                r_aliquota_pis_presumido = Retorno.aliquota_pis_presumido.ToString();
+                r_aliquota_cofins_real = Retorno.aliquota_cofins_real.ToString();
+                r_aliquota_cofins_presumido = Retorno.aliquota_cofins_presumido.ToString();
+                r_aliquota_icms_ecf = Retorno.aliquota_icms_ecf.ToString();
+                r_base_legal_pis_cofins = Retorno.base_legal_pis_cofins.ToString();
+                r_natureza_operacao = Retorno.natureza_operacao.ToString();
+                r_far_registro = Retorno.far_registro.ToString();
+                r_far_ggrem = Retorno.far_ggrem.ToString();
+                r_far_fabricante = Retorno.far_fabricante.ToString();
+                r_far_composicao = Retorno.far_composicao.ToString();
+                r_far_substancia = Retorno.far_substancia.ToString();
+                r_far_pmf = Retorno.far_pmf.ToString();
+                r_far_pmf_icms0 = Retorno.far_pmf_icms0.ToString();
+                r_far_pmc = Retorno.far_pmc.ToString();
+                r_far_pmc_icms0 = Retorno.far_pmc_icms0.ToString();
+                r_far_tipo = Retorno.far_tipo.ToString();
+                r_far_lista = Retorno.far_lista.ToString();
                 return " ";
             }
             catch (Exception ex)
